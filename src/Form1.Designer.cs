@@ -34,6 +34,11 @@ namespace DCPUStation
             this.ResetButton = new System.Windows.Forms.Button();
             this.RunButton = new System.Windows.Forms.Button();
             this.BreakButton = new System.Windows.Forms.Button();
+            this.StepButton = new System.Windows.Forms.Button();
+            this.StepOverButton = new System.Windows.Forms.Button();
+            this.BreakpointBox = new System.Windows.Forms.TextBox();
+            this.BreakpointButton = new System.Windows.Forms.Button();
+            this.RegisterLabel = new System.Windows.Forms.Label();
             this.RunTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
@@ -82,6 +87,49 @@ namespace DCPUStation
             this.BreakButton.Text = "Break";
             this.BreakButton.Click += new System.EventHandler(this.BreakButton_Click);
             // 
+            // StepButton
+            // 
+            this.StepButton.Location = new System.Drawing.Point(12, 41);
+            this.StepButton.Name = "StepButton";
+            this.StepButton.Size = new System.Drawing.Size(75, 23);
+            this.StepButton.TabIndex = 5;
+            this.StepButton.Text = "Step";
+            this.StepButton.Click += new System.EventHandler(this.StepButton_Click);
+            // 
+            // StepOverButton
+            // 
+            this.StepOverButton.Location = new System.Drawing.Point(93, 41);
+            this.StepOverButton.Name = "StepOverButton";
+            this.StepOverButton.Size = new System.Drawing.Size(75, 23);
+            this.StepOverButton.TabIndex = 6;
+            this.StepOverButton.Text = "Step over";
+            this.StepOverButton.Click += new System.EventHandler(this.StepOverButton_Click);
+            // 
+            // BreakpointBox
+            // 
+            this.BreakpointBox.Location = new System.Drawing.Point(255, 43);
+            this.BreakpointBox.Name = "BreakpointBox";
+            this.BreakpointBox.Size = new System.Drawing.Size(75, 20);
+            this.BreakpointBox.TabIndex = 7;
+            // 
+            // BreakpointButton
+            // 
+            this.BreakpointButton.Location = new System.Drawing.Point(336, 41);
+            this.BreakpointButton.Name = "BreakpointButton";
+            this.BreakpointButton.Size = new System.Drawing.Size(75, 23);
+            this.BreakpointButton.TabIndex = 8;
+            this.BreakpointButton.Text = "Breakpoint";
+            this.BreakpointButton.Click += new System.EventHandler(this.BreakpointButton_Click);
+            // 
+            // RegisterLabel
+            // 
+            this.RegisterLabel.AutoSize = true;
+            this.RegisterLabel.Font = new System.Drawing.Font("Courier New", 8.25F);
+            this.RegisterLabel.Location = new System.Drawing.Point(12, 72);
+            this.RegisterLabel.Name = "RegisterLabel";
+            this.RegisterLabel.Size = new System.Drawing.Size(0, 14);
+            this.RegisterLabel.TabIndex = 9;
+            // 
             // RunTimer
             // 
             this.RunTimer.Enabled = true;
@@ -92,15 +140,21 @@ namespace DCPUStation
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(424, 47);
+            this.ClientSize = new System.Drawing.Size(424, 136);
             this.Controls.Add(this.LoadButton);
             this.Controls.Add(this.DiskButton);
             this.Controls.Add(this.ResetButton);
             this.Controls.Add(this.RunButton);
             this.Controls.Add(this.BreakButton);
+            this.Controls.Add(this.StepButton);
+            this.Controls.Add(this.StepOverButton);
+            this.Controls.Add(this.BreakpointBox);
+            this.Controls.Add(this.BreakpointButton);
+            this.Controls.Add(this.RegisterLabel);
             this.Name = "Form1";
             this.Text = "DCPU-16";
             this.ResumeLayout(false);
+            this.PerformLayout();
 
         }
 
@@ -111,6 +165,11 @@ namespace DCPUStation
         public System.Windows.Forms.Button ResetButton;
         public System.Windows.Forms.Button RunButton;
         public System.Windows.Forms.Button BreakButton;
+        public System.Windows.Forms.Button StepButton;
+        public System.Windows.Forms.Button StepOverButton;
+        public System.Windows.Forms.TextBox BreakpointBox;
+        public System.Windows.Forms.Button BreakpointButton;
+        public System.Windows.Forms.Label RegisterLabel;
         private System.Windows.Forms.Timer RunTimer;
     }
 }

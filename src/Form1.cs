@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 
@@ -157,10 +158,42 @@ namespace DCPUStation
             }
         }
 
+        /// <summary>
+        /// Runs one instruction and the devices once. After a JSR stepped over, the machine is left
+        /// running, and the timer's run code stops it when PC reaches iPCToBreakOn.
+        /// </summary>
+        private void StepMachine(Boolean bStepOver)
+        {
+            Machine.bBreak = false;
+            Machine.Tick(bStepOver, ref DeviceList);
+            foreach (Device device in DeviceList)
+                device.Run(ref Machine, DateTime.Now.Ticks);
+            if (!bStepOver || Machine.iPCToBreakOn == 0x100000)
+                Machine.bBreak = true;
+        }
+
+        private void UpdateRegisterView()
+        {
+            UInt16[] M = Machine.Memory;
+            String sView = String.Format("A {0:X4}  B {1:X4}  C {2:X4}  X {3:X4}  Y {4:X4}  Z {5:X4}  I {6:X4}  J {7:X4}",
+                M[MachineState.A], M[MachineState.B], M[MachineState.C], M[MachineState.X],
+                M[MachineState.Y], M[MachineState.Z], M[MachineState.I], M[MachineState.J]);
+            sView += Environment.NewLine + String.Format("PC {0:X4}  SP {1:X4}  EX {2:X4}  IA {3:X4}  Cycles {4}  {5}",
+                M[MachineState.PC], M[MachineState.SP], M[MachineState.EX], M[MachineState.IA],
+                Machine.iNbCyclesSinceStart, Machine.bBreak ? "Stopped" : "Running");
+            sView += Environment.NewLine + "Breakpoints:";
+            foreach (UInt16 address in Machine.BreakPoints)
+                sView += String.Format(" {0:X4}", address);
+            if (PDB != null && PDB.bIsALabel(M[MachineState.PC]))
+                sView += Environment.NewLine + "Label: " + PDB.GetLabel(M[MachineState.PC]);
+            RegisterLabel.Text = sView;
+        }
+
         private void RunTimer_Tick(object sender, EventArgs e)
         {
             if (!Machine.bBreak)
                 RunMachine();
+            UpdateRegisterView();
             if (!EmulationWindow.bClosed)
                 EmulationWindow.UpdateScreen(ref Machine, this, ref ScreenDevice);
         }
@@ -197,6 +230,23 @@ namespace DCPUStation
         private void BreakButton_Click(object sender, EventArgs e)
         {
             Machine.bBreak = true;
+        }
+
+        private void StepButton_Click(object sender, EventArgs e)
+        {
+            StepMachine(false);
+        }
+
+        private void StepOverButton_Click(object sender, EventArgs e)
+        {
+            StepMachine(true);
+        }
+
+        private void BreakpointButton_Click(object sender, EventArgs e)
+        {
+            UInt16 address;
+            if (UInt16.TryParse(BreakpointBox.Text, NumberStyles.HexNumber, null, out address))
+                Machine.ToggleBreak(address);
         }
     }
 }

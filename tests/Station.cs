@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using DCPUStation;
 using Xunit;
 
@@ -47,10 +48,22 @@ namespace DCPUStation.Tests
         public void Run()
         {
             Form.RunButton.PerformClick();
+            RunOn();
+        }
+
+        /// <summary>Runs the timer's run code until the machine stops.</summary>
+        public void RunOn()
+        {
             Assert.False(Form.Machine.bBreak);
             for (int i = 0; i < 1000 && !Form.Machine.bBreak; i++)
                 Form.RunMachine();
             Assert.True(Form.Machine.bBreak, "the program did not stop");
+        }
+
+        /// <summary>One tick of the 16 ms timer: runs the machine if it is not stopped and draws.</summary>
+        public void TimerTick()
+        {
+            typeof(Form1).GetMethod("RunTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { null, EventArgs.Empty });
         }
 
         public UInt16 this[UInt32 address] { get { return Form.Machine.Memory[address]; } }

@@ -56,7 +56,7 @@ namespace DCPUStation.Tests
                 s.Start(s.Write("p.bin", new[] { Op(1, A, Lit(0)), Op(1, B, NextWord), (UInt16)0x8000, Special(0x12, Lit(0)),
                     Op(1, NextWordAt, NextWord), (UInt16)0xF048, (UInt16)0x8000, BRK }));
                 s.Run();
-                typeof(Form1).GetMethod("RunTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(s.Form, new object[] { null, EventArgs.Empty });
+                s.TimerTick();
                 Bitmap frame = (Bitmap)typeof(Form2).GetField("offScreenBmp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s.Form.EmulationWindow);
                 // 'H' in white on black: its first column is lit on rows 0..6 of cell (0, 0).
                 Assert.Equal(Color.White.ToArgb(), frame.GetPixel(4, 8).ToArgb());
