@@ -692,6 +692,7 @@ namespace DCPUStation
             ASSIGN(paramA, (UInt32)(valB >> (Int32)valA));
             // The shift count is not capped, and C# uses only the low 5 bits of an int shift
             // count.
+            Memory[EX] = (UInt16)(((valB << 16) >> (Int32)valA) & 0xFFFF);
             return 1;
         }
 
@@ -760,8 +761,10 @@ namespace DCPUStation
         {
             UInt32 valB = EVAL(paramA);
             UInt32 valA = EVAL(paramB);
-            // EX is added to the result but is not updated here; only the truncated sum is stored.
-            ASSIGN(paramA, valA + valB + Memory[EX]);
+            // EX is added to the sum, then becomes 1 on a carry out of 16 bits, else 0.
+            valB += valA + Memory[EX];
+            ASSIGN(paramA, valB);
+            Memory[EX] = (UInt16)((valB > 0xFFFF) ? 1 : 0);
             return 3;
         }
 
@@ -769,7 +772,10 @@ namespace DCPUStation
         {
             UInt32 valB = EVAL(paramA);
             UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB - valA + Memory[EX]);
+            // EX is taken as signed, so a borrow of 0xFFFF counts as -1.
+            Int32 iRes = (Int32)valB - (Int32)valA + (Int16)Memory[EX];
+            ASSIGN(paramA, (UInt32)iRes);
+            Memory[EX] = (UInt16)((iRes < 0) ? 0xFFFF : ((iRes > 0xFFFF) ? 1 : 0));
             return 3;
         }
 
