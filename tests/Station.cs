@@ -37,11 +37,10 @@ namespace DCPUStation.Tests
             return path;
         }
 
-        public Form1 Start(params string[] args)
+        public void Start(params string[] args)
         {
             Form = new Form1(args);
             Form.Show();
-            return Form;
         }
 
         /// <summary>Clicks Run and runs the timer's run code until the machine stops.</summary>
