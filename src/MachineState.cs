@@ -678,7 +678,8 @@ namespace DCPUStation
             else
             {
                 ASSIGN(paramA, (UInt32)((valB / valA) & 0xFFFF));
-                Memory[EX] = (UInt16)(((valB << 16) / valA) & 0xffff);
+                // Widened to 64 bits, as 0x8000 << 16 divided by -1 overflows 32 bits.
+                Memory[EX] = (UInt16)((((Int64)valB << 16) / valA) & 0xffff);
             }
             return 3;
         }
