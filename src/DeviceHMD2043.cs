@@ -3,7 +3,7 @@ using System;
 namespace DCPUStation
 {
     /// <summary>
-    /// Floppy drive device: 720 sectors of 512 words each, a movable head with a seek-time model,
+    /// Floppy drive device: 1440 sectors of 512 words each, a movable head with a seek-time model,
     /// and reads from Parent.DiskImage.
     /// </summary>
     public class DeviceHMD2043 : Device
@@ -94,6 +94,12 @@ namespace DCPUStation
                     break;
                 case 0x0010:                //READ_SECTOR
                     {
+                        // A is set to the error code: a read that starts or ends past the 1440
+                        // sectors reads nothing and reports an invalid sector.
+                        LastError = (_Machine.Memory[MachineState.B] >= 1440 || _Machine.Memory[MachineState.B] + _Machine.Memory[MachineState.C] > 1440) ? Error_InvalidSector : Error_None;
+                        _Machine.Memory[MachineState.A] = LastError;
+                        if (LastError != Error_None)
+                            break;
                         iCycles += SeekToSector(_Machine.Memory[MachineState.B]);
                         // C sectors are read from sector B into RAM starting at X; the RAM address
                         // wraps at 64K.

@@ -128,12 +128,14 @@ namespace DCPUStation.Tests
                 disk[2 * 512 + i] = (UInt16)(0x100 + i);
             using (Station s = new Station())
             {
+                // The second read runs past the last sector: it reads nothing and sets A to 2.
                 s.Start(s.Write("p.bin", new[] { Op(1, A, Lit(16)), Op(1, B, Lit(2)), Op(1, C, Lit(1)), Op(1, X, NextWord), (UInt16)0x4000,
-                    Special(0x12, Lit(3)), BRK }), s.Write("disk.img", disk));
+                    Special(0x12, Lit(3)), Op(1, Y, A), Op(1, A, Lit(16)), Op(1, B, NextWord), (UInt16)1439, Op(1, C, Lit(2)), Special(0x12, Lit(3)), BRK }), s.Write("disk.img", disk));
                 s.Run();
                 for (int i = 0; i < 512; i++)
                     Assert.Equal(0x100 + i, s[(UInt32)(0x4000 + i)]);
                 Assert.Equal(0, s[0x4200]);
+                Assert.Equal(new UInt16[] { 0, 2 }, new[] { s[MachineState.Y], s[RegA] });
                 Assert.True(s.Form.bDiskActivity);
             }
         }
