@@ -110,6 +110,9 @@ namespace DCPUStation
                 AddKeyToBuffer(0x91);
                 return;
             }
+            // With Shift held a top-row digit key types a symbol, which OnKeyPress queues.
+            if (e.Shift && e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9)
+                return;
 
             switch (e.KeyCode)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
 using DCPUStation;
 using Xunit;
 using static DCPUStation.Tests.Station;
@@ -69,7 +70,7 @@ namespace DCPUStation.Tests
         public void KeysAreReadInOrderThroughTheKeyboardInterrupt()
         {
             UInt16[] main = { Special(0x0a, NextWord), 0x40, Op(1, I, NextWord), 0x3000, Op(1, A, Lit(3)), Op(1, B, Lit(7)), Special(0x12, Lit(1)),
-                Op(0x13, I, NextWord), 0x3003, Op(1, PC, Lit(7)), BRK };
+                Op(0x13, I, NextWord), 0x3004, Op(1, PC, Lit(7)), BRK };
             // Keeps the message, then reads keys into [I] until the buffer is empty.
             UInt16[] handler = { Op(1, NextWordAt, A), 0x2000, Op(1, A, Lit(1)), Special(0x12, Lit(1)), Op(0x12, C, Lit(0)), Special(0x0b, Lit(0)),
                 Op(1, At(I), C), Op(2, I, Lit(1)), Op(1, PC, NextWord), 0x42 };
@@ -78,8 +79,11 @@ namespace DCPUStation.Tests
                 s.Start(s.Write("p.bin", WithHandler(main, handler)));
                 foreach (char key in "abc")
                     s.Form.EmulationWindow.AddKeyToBuffer(key);
+                // Shift+1 types '!' alone, not the digit too.
+                typeof(Form2).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(s.Form.EmulationWindow, new object[] { new KeyEventArgs(Keys.D1 | Keys.Shift) });
+                typeof(Form2).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(s.Form.EmulationWindow, new object[] { new KeyPressEventArgs('!') });
                 s.Run();
-                Assert.Equal(new UInt16[] { 'a', 'b', 'c' }, new[] { s[0x3000], s[0x3001], s[0x3002] });
+                Assert.Equal(new UInt16[] { 'a', 'b', 'c', '!', 0 }, new[] { s[0x3000], s[0x3001], s[0x3002], s[0x3003], s[0x3004] });
                 Assert.Equal(7, s[0x2000]);
                 Assert.Equal(11, s[RegPC]);
             }
