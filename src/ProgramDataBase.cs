@@ -109,7 +109,7 @@ namespace DCPUStation
         {
             // Uses the first base address that matches; if none matches, the program is marked as
             // not located.
-            for (UInt32 i = 0; i < 0xFFFF - Code.Count; i++)
+            for (UInt32 i = 0; i <= 0x10000 - Code.Count; i++)
             {
                 if (bMatch(ref machine, i))
                 {
