@@ -51,17 +51,17 @@ namespace DCPUStation
         // Receiving an interrupt from the machine
         public override int ReceiveInterrupt(MachineState _Machine)
         {
-            switch (_Machine.Memory[65536])
+            switch (_Machine.Memory[MachineState.A])
             {
                     // Step 0 - SET_FREQ
                 case 0:
-                    if (_Machine.Memory[65537] == 0)
+                    if (_Machine.Memory[MachineState.B] == 0)
                         bClockIsOn = false;      // Setting the frequency to 0 will turn off the clock
                     else
                     {
                         // The argument is the number of 60ths of a second per tick, e.g. 2 gives
                         // 30 Hz, and 100000 / 30 gives 3333 cycles per tick.
-                        float FreqInHz = 60.0f / ((float)_Machine.Memory[65537]);
+                        float FreqInHz = 60.0f / ((float)_Machine.Memory[MachineState.B]);
                         NbCyclesPerTick = (int) (100000.0f / FreqInHz);
                         // The schedule restarts from the current cycle count, so no backlog of
                         // ticks builds up.
@@ -75,12 +75,12 @@ namespace DCPUStation
 
                     // Step 1 - READ_TICKS
                 case 1:
-                    _Machine.Memory[65538] = Ticks;
+                    _Machine.Memory[MachineState.C] = Ticks;
                     break;
 
                     // Step 2 - SET_INTERRUPT
                 case 2:
-                    InterruptMessage = _Machine.Memory[65537];
+                    InterruptMessage = _Machine.Memory[MachineState.B];
                     break;
 
                 default:

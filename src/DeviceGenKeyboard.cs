@@ -57,9 +57,8 @@ namespace DCPUStation
         // Receiving an interrupt from the machine
         public override int ReceiveInterrupt(MachineState _Machine)
         {
-            // Memory[65536] holds the command, Memory[65537] the argument and Memory[65538] the
-            // result.
-            switch (_Machine.Memory[65536])
+            // Register A holds the command, B the argument and C the result.
+            switch (_Machine.Memory[MachineState.A])
             {
                     // Step 0 - CLEAR_KEYS
                 case 0:
@@ -70,11 +69,11 @@ namespace DCPUStation
                 case 1:
                     // An empty buffer returns 0 as the key.
                     if (KeyBuffer.Count == 0)
-                        _Machine.Memory[65538] = 0;
+                        _Machine.Memory[MachineState.C] = 0;
                     else
                     {
                         // Keys leave the buffer oldest first; the read removes the key.
-                        _Machine.Memory[65538] = KeyBuffer[0];
+                        _Machine.Memory[MachineState.C] = KeyBuffer[0];
                         KeyBuffer.RemoveAt(0);
                     }
                     break;
@@ -83,7 +82,7 @@ namespace DCPUStation
                 case 2:
                     // Without an emulation window the result word is left unchanged.
                     if (_Machine.Parent.EmulationWindow != null)
-                        _Machine.Memory[65538] = _Machine.Parent.EmulationWindow.GetKeyPressedState(_Machine.Memory[65537]);
+                        _Machine.Memory[MachineState.C] = _Machine.Parent.EmulationWindow.GetKeyPressedState(_Machine.Memory[MachineState.B]);
                     break;
 
                     // Step 3 - SET_INTERRUPT
@@ -91,7 +90,7 @@ namespace DCPUStation
                     // Turning interrupts on while keys are already waiting sends one interrupt at
                     // once, so those keys are not missed.
                     bool bWasInterruptDisabled = (InterruptMessage == 0);
-                    InterruptMessage = _Machine.Memory[65537];
+                    InterruptMessage = _Machine.Memory[MachineState.B];
                     if (bWasInterruptDisabled && InterruptMessage != 0 && KeyBuffer.Count != 0)
                         SendInterrupt(_Machine);
                     break;
