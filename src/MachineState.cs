@@ -487,60 +487,60 @@ namespace DCPUStation
             return 2;
         }
 
-        public int SET(UInt32 paramA, UInt32 paramB)
+        public int SET(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 val = EVAL(paramB);
-            ASSIGN(paramA, val);
+            UInt32 val = EVAL(paramA);
+            ASSIGN(paramB, val);
             return 1;
         }
 
-        public int ADD(UInt32 paramA, UInt32 paramB)
+        public int ADD(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             valB += valA;
-            ASSIGN(paramA, valB);
+            ASSIGN(paramB, valB);
             // valB is a 32-bit sum, so any carry out of 16 bits shows as a value above 0xFFFF. For
             // example 0xFFFF + 1 = 0x10000 sets EX to 1.
             Memory[EX] = (UInt16)((valB > 0xFFFF) ? 1 : 0);
             return 2;
         }
 
-        public int SUB(UInt32 paramA, UInt32 paramB)
+        public int SUB(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB - valA);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valB - valA);
             // On a borrow EX becomes 0xFFFF. For example 1 - 2 stores 0xFFFF, because ASSIGN
             // truncates the result.
             Memory[EX] = (UInt16)((valA > valB) ? 0xFFFF : 0);
             return 2;
         }
 
-        public int MUL(UInt32 paramA, UInt32 paramB)
+        public int MUL(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB * valA);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valB * valA);
             // EX takes the upper 16 bits of the 32-bit product. For example 0x8000 * 4 = 0x20000
             // gives b = 0 and EX = 2.
             Memory[EX] = (UInt16)(((valB * valA) >> 16) & 0xFFFF);
             return 2;
         }
 
-        public int DIV(UInt32 paramA, UInt32 paramB)
+        public int DIV(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             // Dividing by zero gives 0 in both b and EX; there is no exception.
             if (valA == 0)
             {
-                ASSIGN(paramA, 0);
+                ASSIGN(paramB, 0);
                 Memory[EX] = 0;
             }
             else
             {
-                ASSIGN(paramA, (UInt32)(valB / valA));
+                ASSIGN(paramB, (UInt32)(valB / valA));
                 // EX takes the fractional part scaled by 65536. For example 1 / 2 gives b = 0 and
                 // EX = 0x8000.
                 Memory[EX] = (UInt16)(((valB << 16) / valA) & 0xffff);
@@ -548,149 +548,149 @@ namespace DCPUStation
             return 3;
         }
 
-        public int MOD(UInt32 paramA, UInt32 paramB)
+        public int MOD(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, (valA == 0) ? (UInt32)0 : (UInt32)(valB % valA));
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, (valA == 0) ? (UInt32)0 : (UInt32)(valB % valA));
             return 3;
         }
 
-        public int SHL(UInt32 paramA, UInt32 paramB)
+        public int SHL(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB << (Int32)valA);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valB << (Int32)valA);
             Memory[EX] = (UInt16)(((valB << (Int32)valA) >> 16) & 0xFFFF);
             return 1;
         }
 
-        public int SHR(UInt32 paramA, UInt32 paramB)
+        public int SHR(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB >> (Int32)valA);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valB >> (Int32)valA);
             // EX takes the bits shifted out, in its top bits. For example 0x0003 >> 1 gives b = 1
             // and EX = 0x8000.
             Memory[EX] = (UInt16)(((valB << 16) >> (Int32)valA) & 0xFFFF);
             return 1;
         }
 
-        public int AND(UInt32 paramA, UInt32 paramB)
+        public int AND(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, (UInt16)(valB & valA));
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, (UInt16)(valB & valA));
             return 1;
         }
 
-        public int BOR(UInt32 paramA, UInt32 paramB)
+        public int BOR(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB | valA);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valB | valA);
             return 1;
         }
 
-        public int XOR(UInt32 paramA, UInt32 paramB)
+        public int XOR(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valB ^ valA);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valB ^ valA);
             return 1;
         }
 
-        public int IFE(UInt32 paramA, UInt32 paramB)
+        public int IFE(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             iSkipNext = (valB == valA) ? 0 : 1;
             return 2;
         }
 
-        public int IFN(UInt32 paramA, UInt32 paramB)
+        public int IFN(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             iSkipNext = (valB != valA) ? 0 : 1;
             return 2;
         }
 
-        public int IFG(UInt32 paramA, UInt32 paramB)
+        public int IFG(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             iSkipNext = (valB > valA) ? 0 : 1;
             return 2;
         }
 
-        public int IFB(UInt32 paramA, UInt32 paramB)
+        public int IFB(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             iSkipNext = ((valB & valA) != 0) ? 0 : 1;
             return 2;
         }
 
-        public int MDI(UInt32 paramA, UInt32 paramB)
+        public int MDI(UInt32 paramB, UInt32 paramA)
         {
             // Shifting left by 16 and then arithmetically right by 16 sign-extends the 16-bit
             // value. For example 0xFFFF becomes -1.
-            Int32 valB = (Int32)EVAL(paramA);
-            Int32 valA = (Int32)EVAL(paramB);
+            Int32 valB = (Int32)EVAL(paramB);
+            Int32 valA = (Int32)EVAL(paramA);
             valB <<= 16;
             valA <<= 16;
             valB >>= 16;
             valA >>= 16;
             // C# % keeps the sign of the dividend. For example -7 MDI 16 gives -7, stored as
             // 0xFFF9.
-            ASSIGN(paramA, (UInt32)(((valA == 0) ? 0 : (valB % valA)) & 0xFFFF));
+            ASSIGN(paramB, (UInt32)(((valA == 0) ? 0 : (valB % valA)) & 0xFFFF));
             return 3;
         }
 
-        public int MLI(UInt32 paramA, UInt32 paramB)
+        public int MLI(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            Int32 valA = (Int32)EVAL(paramB);
+            Int32 valB = (Int32)EVAL(paramB);
+            Int32 valA = (Int32)EVAL(paramA);
             valB <<= 16;
             valA <<= 16;
             valB >>= 16;
             valA >>= 16;
             UInt16 res1 = (UInt16)((valB * valA) & 0xFFFF);
-            ASSIGN(paramA, res1);
+            ASSIGN(paramB, res1);
             Memory[EX] = (UInt16)(((valB * valA) >> 16) & 0xFFFF);
             return 2;
         }
 
-        public int DVI(UInt32 paramA, UInt32 paramB)
+        public int DVI(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            Int32 valA = (Int32)EVAL(paramB);
+            Int32 valB = (Int32)EVAL(paramB);
+            Int32 valA = (Int32)EVAL(paramA);
             valB <<= 16;
             valA <<= 16;
             valB >>= 16;
             valA >>= 16;
             if (valA == 0)
             {
-                ASSIGN(paramA, 0);
+                ASSIGN(paramB, 0);
                 Memory[EX] = 0;
             }
             else
             {
-                ASSIGN(paramA, (UInt32)((valB / valA) & 0xFFFF));
+                ASSIGN(paramB, (UInt32)((valB / valA) & 0xFFFF));
                 // Widened to 64 bits, as 0x8000 << 16 divided by -1 overflows 32 bits.
                 Memory[EX] = (UInt16)((((Int64)valB << 16) / valA) & 0xffff);
             }
             return 3;
         }
 
-        public int ASR(UInt32 paramA, UInt32 paramB)
+        public int ASR(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            Int32 valB = (Int32)EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             valB <<= 16;
             valB >>= 16;
-            ASSIGN(paramA, (UInt32)(valB >> (Int32)valA));
+            ASSIGN(paramB, (UInt32)(valB >> (Int32)valA));
             // The shift count is not capped, and C# uses only the low 5 bits of an int shift
             // count.
             Memory[EX] = (UInt16)(((valB << 16) >> (Int32)valA) & 0xFFFF);
@@ -698,38 +698,38 @@ namespace DCPUStation
         }
 
 
-        public int STI(UInt32 paramA, UInt32 paramB)
+        public int STI(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valA);
+            Int32 valB = (Int32)EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valA);
             Memory[I]++;
             Memory[J]++;
             return 2;
         }
 
-        public int STD(UInt32 paramA, UInt32 paramB)
+        public int STD(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
-            ASSIGN(paramA, valA);
+            Int32 valB = (Int32)EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
+            ASSIGN(paramB, valA);
             Memory[I]--;
             Memory[J]--;
             return 2;
         }
 
-        public int IFC(UInt32 paramA, UInt32 paramB)
+        public int IFC(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             iSkipNext = ((valB & valA) == 0) ? 0 : 1;
             return 2;
         }
 
-        public int IFA(UInt32 paramA, UInt32 paramB)
+        public int IFA(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            Int32 valA = (Int32)EVAL(paramB);
+            Int32 valB = (Int32)EVAL(paramB);
+            Int32 valA = (Int32)EVAL(paramA);
             valB <<= 16;
             valA <<= 16;
             valB >>= 16;
@@ -738,18 +738,18 @@ namespace DCPUStation
             return 2;
         }
 
-        public int IFL(UInt32 paramA, UInt32 paramB)
+        public int IFL(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             iSkipNext = ((valB < valA) ? 0 : 1);
             return 2;
         }
 
-        public int IFU(UInt32 paramA, UInt32 paramB)
+        public int IFU(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramA);
-            Int32 valA = (Int32)EVAL(paramB);
+            Int32 valB = (Int32)EVAL(paramB);
+            Int32 valA = (Int32)EVAL(paramA);
             valB <<= 16;
             valA <<= 16;
             valB >>= 16;
@@ -758,24 +758,24 @@ namespace DCPUStation
             return 2;
         }
 
-        public int ADX(UInt32 paramA, UInt32 paramB)
+        public int ADX(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             // EX is added to the sum, then becomes 1 on a carry out of 16 bits, else 0.
             valB += valA + Memory[EX];
-            ASSIGN(paramA, valB);
+            ASSIGN(paramB, valB);
             Memory[EX] = (UInt16)((valB > 0xFFFF) ? 1 : 0);
             return 3;
         }
 
-        public int SBX(UInt32 paramA, UInt32 paramB)
+        public int SBX(UInt32 paramB, UInt32 paramA)
         {
-            UInt32 valB = EVAL(paramA);
-            UInt32 valA = EVAL(paramB);
+            UInt32 valB = EVAL(paramB);
+            UInt32 valA = EVAL(paramA);
             // EX is taken as signed, so a borrow of 0xFFFF counts as -1.
             Int32 iRes = (Int32)valB - (Int32)valA + (Int16)Memory[EX];
-            ASSIGN(paramA, (UInt32)iRes);
+            ASSIGN(paramB, (UInt32)iRes);
             Memory[EX] = (UInt16)((iRes < 0) ? 0xFFFF : ((iRes > 0xFFFF) ? 1 : 0));
             return 3;
         }
