@@ -140,16 +140,16 @@ namespace DCPUStation
             if (ParamCode < 8)                      //0x00 - 0x07: Register direct mode
                 return A + ParamCode;
             if (ParamCode < 0x10)                   //0x08 - 0x0F: resister indirect mode
-                return Memory[0x10000 - 8 + ParamCode];
+                return Memory[A + ParamCode - 8];
             if (ParamCode < 0x18)                   //0x10 - 0x17: [next word + register])
             {
-                UInt16 next_word;
+                UInt16 register_value;
                 iDecodeCycles++;
                 // A + code - 16 is the register for codes 0x10..0x17.
-                next_word = Memory[A + ParamCode - 16];
+                register_value = Memory[A + ParamCode - 16];
                 // The register value plus the next word wraps at 16 bits. For example 0xFFFF + 2
                 // gives address 0x0001.
-                return (UInt32)(next_word + Memory[Memory[PC]++]) & 0xFFFF;
+                return (UInt32)(register_value + Memory[Memory[PC]++]) & 0xFFFF;
             }
             switch (ParamCode)
             {
@@ -170,10 +170,10 @@ namespace DCPUStation
                     return Memory[SP];
                 case 0x1A: //PICK n / [SP + pc++]
                     {
-                        Int32 next_word;
+                        Int32 sp_value;
                         iDecodeCycles++;
-                        next_word = Memory[SP];
-                        return (UInt32)(next_word + Memory[Memory[PC]++]) & 0xFFFF;
+                        sp_value = Memory[SP];
+                        return (UInt32)(sp_value + Memory[Memory[PC]++]) & 0xFFFF;
                     }
                 case 0x1B: //SP
                     return SP;
