@@ -355,7 +355,7 @@ namespace DCPUStation
                     case 0x1a:              //ADX b, a
                         iRes = ADX(ParamCode1, ParamCode2);
                         break;
-                    case 0x1b:              //SBB b, a
+                    case 0x1b:              //SBX b, a
                         iRes = SBX(ParamCode1, ParamCode2);
                         break;
                     case 0x1e:              //STI b, a
