@@ -61,7 +61,7 @@ namespace DCPUStation
                     {
                         // The argument is the number of 60ths of a second per tick, e.g. 2 gives
                         // 30 Hz, and 100000 / 30 gives 3333 cycles per tick.
-                        float FreqInHz = 60.0f / ((float)_Machine.Memory[MachineState.B]);
+                        float FreqInHz = 60.0f / _Machine.Memory[MachineState.B];
                         NbCyclesPerTick = (int) (100000.0f / FreqInHz);
                         // The schedule restarts from the current cycle count, so no backlog of
                         // ticks builds up.

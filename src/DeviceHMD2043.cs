@@ -103,7 +103,7 @@ namespace DCPUStation
                         iCycles += SeekToSector(_Machine.Memory[MachineState.B]);
                         // C sectors are read from sector B into RAM starting at X; the RAM address
                         // wraps at 64K.
-                        for (Int32 i = 0; i < 512 * (Int32)_Machine.Memory[MachineState.C]; i++)
+                        for (Int32 i = 0; i < 512 * _Machine.Memory[MachineState.C]; i++)
                         {
                             _Machine.Memory[(_Machine.Memory[MachineState.X] + i) & 0xFFFF] = _Machine.Parent.DiskImage[i + _Machine.Memory[MachineState.B] * 512];
                         }

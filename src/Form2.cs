@@ -79,15 +79,15 @@ namespace DCPUStation
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            int keyval = (int)e.KeyChar;
+            int keyval = e.KeyChar;
 
             if (keyval == 8)
             {
-                AddKeyToBuffer((int)0x010);
+                AddKeyToBuffer(0x010);
             }
             else if (keyval == 13)
             {
-                AddKeyToBuffer((int)0x11);
+                AddKeyToBuffer(0x11);
             }
             else if (keyval >= 0x30 && keyval <= 0x39)
             {
@@ -318,7 +318,7 @@ namespace DCPUStation
                         // 11 give the background palette index and bits 12 to 15 give the
                         // foreground palette index.
                         c = word & 0x7F;
-                        if (0 != ((ushort)word & 0x0080))
+                        if (0 != (word & 0x0080))
                         {
                             // In odd seconds a blinking cell is drawn as glyph 0x20. Its colours
                             // are still applied, so the blink period is two seconds and follows
@@ -344,13 +344,13 @@ namespace DCPUStation
 
                         if (0 != ScreenDevice.BasePalette)
                         {
-                            ForeColor = Machine.Memory[0xffff & (ScreenDevice.BasePalette + ((ushort)word >> 12 & 0xF))];
-                            BackColor = Machine.Memory[0xffff & (ScreenDevice.BasePalette + ((ushort)word >> 8 & 0xF))];
+                            ForeColor = Machine.Memory[0xffff & (ScreenDevice.BasePalette + (word >> 12 & 0xF))];
+                            BackColor = Machine.Memory[0xffff & (ScreenDevice.BasePalette + (word >> 8 & 0xF))];
                         }
                         else
                         {
-                            ForeColor = ScreenDevice.DefaultPalette[((ushort)word >> 12 & 0xF)];
-                            BackColor = ScreenDevice.DefaultPalette[((ushort)word >> 8 & 0xF)];
+                            ForeColor = ScreenDevice.DefaultPalette[(word >> 12 & 0xF)];
+                            BackColor = ScreenDevice.DefaultPalette[(word >> 8 & 0xF)];
                         }
                         DecodeColor(BackColor, ref Colors, 0); /* Background */
                         DecodeColor(ForeColor, ref Colors, 4); /* Foreground */

@@ -540,7 +540,7 @@ namespace DCPUStation
             }
             else
             {
-                ASSIGN(paramB, (UInt32)(valB / valA));
+                ASSIGN(paramB, valB / valA);
                 // EX takes the fractional part scaled by 65536. For example 1 / 2 gives b = 0 and
                 // EX = 0x8000.
                 Memory[EX] = (UInt16)(((valB << 16) / valA) & 0xffff);
@@ -552,7 +552,7 @@ namespace DCPUStation
         {
             UInt32 valB = EVAL(paramB);
             UInt32 valA = EVAL(paramA);
-            ASSIGN(paramB, (valA == 0) ? (UInt32)0 : (UInt32)(valB % valA));
+            ASSIGN(paramB, (valA == 0) ? 0 : valB % valA);
             return 3;
         }
 
@@ -580,7 +580,7 @@ namespace DCPUStation
         {
             UInt32 valB = EVAL(paramB);
             UInt32 valA = EVAL(paramA);
-            ASSIGN(paramB, (UInt16)(valB & valA));
+            ASSIGN(paramB, valB & valA);
             return 1;
         }
 
@@ -700,7 +700,6 @@ namespace DCPUStation
 
         public int STI(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramB);
             UInt32 valA = EVAL(paramA);
             ASSIGN(paramB, valA);
             Memory[I]++;
@@ -710,7 +709,6 @@ namespace DCPUStation
 
         public int STD(UInt32 paramB, UInt32 paramA)
         {
-            Int32 valB = (Int32)EVAL(paramB);
             UInt32 valA = EVAL(paramA);
             ASSIGN(paramB, valA);
             Memory[I]--;
