@@ -299,7 +299,7 @@ namespace DCPUStation
                 int charidx;
                 ushort ForeColor;
                 ushort BackColor;
-                int PixelWidth = 4;
+                int BytesPerPixel = 4;
                 int ptr;
 
                 
@@ -358,12 +358,11 @@ namespace DCPUStation
                         /* Character */
                         int PixelColumn = ((x + 1) * 4);
                         int PixelRow = ((y + 1) * 8);
-                        int PixelHeight = 4;
                         // Each glyph is 4 columns by 8 rows, drawn column by column inside the
                         // 4-pixel border; the byte offset is (row * 136 + column) * 4. Example:
                         // cell x=0, y=0 starts at pixel (4, 8), which is byte (8 * 136 + 4) * 4 =
                         // 4368.
-                        ptr = (PixelRow * (128+8) + PixelColumn) * PixelHeight;
+                        ptr = (PixelRow * (WIDTH) + PixelColumn) * BytesPerPixel;
 
                         // Column 0 is the high byte of the first font word, and bit 0 is the top
                         // row. After writing one pixel, ptr moves down a whole row: the 4 bytes
@@ -377,12 +376,12 @@ namespace DCPUStation
                             rgbValues[ptr++] = Colors[c + 1];
                             rgbValues[ptr++] = Colors[c + 2];
                             rgbValues[ptr++] = Colors[c + 3];
-                            ptr += ((WIDTH)-1) * PixelWidth;
+                            ptr += ((WIDTH)-1) * BytesPerPixel;
                         }
                         // Columns 1 to 3 restart at the top of the cell. Column 1 is the low byte
                         // of the first word, and columns 2 and 3 are the high and low bytes of the
                         // second word.
-                        ptr = (PixelRow * (WIDTH) + PixelColumn + 1) * PixelHeight;
+                        ptr = (PixelRow * (WIDTH) + PixelColumn + 1) * BytesPerPixel;
                         for (i = 7; i >= 0; i--)
                         {
                             c = 0 == (((ushort)(charWords[0])) & (1 << (7 - i))) ? 0 : 4;
@@ -390,9 +389,9 @@ namespace DCPUStation
                             rgbValues[ptr++] = Colors[c + 1];
                             rgbValues[ptr++] = Colors[c + 2];
                             rgbValues[ptr++] = Colors[c + 3];
-                            ptr += ((WIDTH)-1) * PixelWidth;
+                            ptr += ((WIDTH)-1) * BytesPerPixel;
                         }
-                        ptr = (PixelRow * (WIDTH) + PixelColumn + 2) * PixelHeight;
+                        ptr = (PixelRow * (WIDTH) + PixelColumn + 2) * BytesPerPixel;
 
                         for (i = 7; i >= 0; i--)
                         {
@@ -401,9 +400,9 @@ namespace DCPUStation
                             rgbValues[ptr++] = Colors[c + 1];
                             rgbValues[ptr++] = Colors[c + 2];
                             rgbValues[ptr++] = Colors[c + 3];
-                            ptr += ((WIDTH)-1) * PixelWidth;
+                            ptr += ((WIDTH)-1) * BytesPerPixel;
                         }
-                        ptr = (PixelRow * (WIDTH) + PixelColumn + 3) * PixelHeight;
+                        ptr = (PixelRow * (WIDTH) + PixelColumn + 3) * BytesPerPixel;
 
                         for (i = 7; i >= 0; i--)
                         {
@@ -412,7 +411,7 @@ namespace DCPUStation
                             rgbValues[ptr++] = Colors[c + 1];
                             rgbValues[ptr++] = Colors[c + 2];
                             rgbValues[ptr++] = Colors[c + 3];
-                            ptr += ((WIDTH)-1) * PixelWidth;
+                            ptr += ((WIDTH)-1) * BytesPerPixel;
                         }
                         charidx++;
                     }
