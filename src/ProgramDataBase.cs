@@ -13,21 +13,21 @@ namespace DCPUStation
         public UInt32 Address;
         public List<UInt32> UsedAddresses;
 
-        public bool bUsedAtAddress(UInt16 u1)
+        public bool bUsedAtAddress(UInt16 address)
         {
             for (Int32 i = 0; i < UsedAddresses.Count; i++)
             {
-                if (UsedAddresses[i] == u1)
+                if (UsedAddresses[i] == address)
                     return true;
             }
             return false;
         }
 
-        public void RemoveUsedAddress(UInt16 u1)
+        public void RemoveUsedAddress(UInt16 address)
         {
             for (Int32 i = 0; i < UsedAddresses.Count; i++)
             {
-                if (UsedAddresses[i] == u1)
+                if (UsedAddresses[i] == address)
                 {
                     UsedAddresses.RemoveAt(i);
                     return;
@@ -36,21 +36,21 @@ namespace DCPUStation
         }
         
         /// <summary>
-        /// Swaps u1 and u2 in place throughout the whole list.
+        /// Swaps address1 and address2 in place throughout the whole list.
         /// </summary>
-        public void SwapUsedAddresses(UInt16 u1, UInt16 u2)
+        public void SwapUsedAddresses(UInt16 address1, UInt16 address2)
         {
             for (Int32 i = 0; i < UsedAddresses.Count; i++)
             {
-                if (UsedAddresses[i] == u1)
+                if (UsedAddresses[i] == address1)
                 {
                     UsedAddresses.RemoveAt(i);
-                    UsedAddresses.Insert(i, u2);
+                    UsedAddresses.Insert(i, address2);
                 }
-                else if (UsedAddresses[i] == u2)
+                else if (UsedAddresses[i] == address2)
                 {
                     UsedAddresses.RemoveAt(i);
-                    UsedAddresses.Insert(i, u1);
+                    UsedAddresses.Insert(i, address1);
                 }
             }
         }
