@@ -248,8 +248,6 @@ namespace DCPUStation
         {
             int oX = Screen.Left;
             int oY = Screen.Top;
-            int pX = Screen.Width;
-            int pY = Screen.Height;
             int BlinkPhase = DateTime.Now.Second;
             bool blinkOn = true;
             if ((BlinkPhase & 1) != 0) blinkOn = false;
