@@ -158,9 +158,9 @@ namespace DCPUStation
                     // When used as operand b it is PUSH: SP goes down first.
                     if (iDest == 0)
                     {
-                        UInt16 res1 = Memory[SP];
+                        UInt16 sp_value = Memory[SP];
                         Memory[SP] += 1;
-                        return res1;
+                        return sp_value;
                     }
                     else
                     {
@@ -656,8 +656,8 @@ namespace DCPUStation
             valA <<= 16;
             valB >>= 16;
             valA >>= 16;
-            UInt16 res1 = (UInt16)((valB * valA) & 0xFFFF);
-            ASSIGN(paramB, res1);
+            UInt16 result = (UInt16)((valB * valA) & 0xFFFF);
+            ASSIGN(paramB, result);
             Memory[EX] = (UInt16)(((valB * valA) >> 16) & 0xFFFF);
             return 2;
         }
