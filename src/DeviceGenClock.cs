@@ -53,7 +53,7 @@ namespace DCPUStation
         {
             switch (_Machine.Memory[MachineState.A])
             {
-                    // Step 0 - SET_FREQ
+                    // 0 - SET_FREQ
                 case 0:
                     if (_Machine.Memory[MachineState.B] == 0)
                         bClockIsOn = false;      // Setting the frequency to 0 will turn off the clock
@@ -73,12 +73,12 @@ namespace DCPUStation
                     Ticks = 0;
                     break;
 
-                    // Step 1 - READ_TICKS
+                    // 1 - READ_TICKS
                 case 1:
                     _Machine.Memory[MachineState.C] = Ticks;
                     break;
 
-                    // Step 2 - SET_INTERRUPT
+                    // 2 - SET_INTERRUPT
                 case 2:
                     InterruptMessage = _Machine.Memory[MachineState.B];
                     break;

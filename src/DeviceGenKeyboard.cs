@@ -60,12 +60,12 @@ namespace DCPUStation
             // Register A holds the command, B the argument and C the result.
             switch (_Machine.Memory[MachineState.A])
             {
-                    // Step 0 - CLEAR_KEYS
+                    // 0 - CLEAR_KEYS
                 case 0:
                     KeyBuffer.Clear();
                     break;
 
-                    // Step 1 - NEXT_KEY
+                    // 1 - NEXT_KEY
                 case 1:
                     // An empty buffer returns 0 as the key.
                     if (KeyBuffer.Count == 0)
@@ -78,14 +78,14 @@ namespace DCPUStation
                     }
                     break;
 
-                    // Step 2 - CHECK_KEY
+                    // 2 - CHECK_KEY
                 case 2:
                     // Without an emulation window the result word is left unchanged.
                     if (_Machine.Parent.EmulationWindow != null)
                         _Machine.Memory[MachineState.C] = _Machine.Parent.EmulationWindow.GetKeyPressedState(_Machine.Memory[MachineState.B]);
                     break;
 
-                    // Step 3 - SET_INTERRUPT
+                    // 3 - SET_INTERRUPT
                 case 3:
                     // Turning interrupts on while keys are already waiting sends one interrupt at
                     // once, so those keys are not missed.
